@@ -112,7 +112,7 @@ namespace KNmSapcoBD.Tests
             Assert.Contains("Nadie", Assert.Throws<COMException>(() => knm.AS_GetRecords("Nadie", -1, out _, 0, "", ref parametros, ref owner)).Message);
         }
 
-        private ServiceHost Reiniciar(ServiceHost servidor, string direccion)
+        private static ServiceHost Reiniciar(ServiceHost servidor, string direccion)
         {
             servidor.Close();
             return ServidorKNmSapco.Abrir(direccion);
