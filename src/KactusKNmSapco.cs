@@ -52,14 +52,12 @@ namespace KNmSapcoBD
         {
             try
             {
-                var obj_0 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj_0 == null)
+                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
 
-                object result;
-                result = obj_0;
                 return result;
             }
             catch (FaultException ex)
@@ -69,27 +67,23 @@ namespace KNmSapcoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var obj_1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj_1 == null)
+                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
 
-                object result;
-                result = obj_1;
                 return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var obj_2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj_2 == null)
+                var result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
 
-                object result;
-                result = obj_2;
                 return result;
             }
             catch (Exception ex)
@@ -244,16 +238,16 @@ namespace KNmSapcoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var result_0 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Arr, ref OwnerData);
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Arr, ref OwnerData);
                 Params = "";
-                return result_0;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var result_1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Arr, ref OwnerData);
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Arr, ref OwnerData);
                 Params = "";
-                return result_1;
+                return result;
             }
             catch (Exception ex)
             {
