@@ -284,9 +284,7 @@ namespace KNmSapcoBD
         {
             try
             {
-                object[] _pDataIN;
-                _pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -310,10 +308,7 @@ namespace KNmSapcoBD
         {
             try
             {
-                object[] _pArrPrograma;
-                _pArrPrograma = (object[])pArrPrograma;
-                object[] _pDataOUT;
-                com.BuscarPathProgramaArreglo(_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out _pDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out var _pDataOUT);
                 pDataOUT = _pDataOUT;
             }
             catch (FaultException ex)
@@ -412,10 +407,7 @@ namespace KNmSapcoBD
         {
             try
             {
-                object[] _pDataIN;
-                _pDataIN = (object[])pDataIN;
-                var result = com.GenerarRMT(_pDataIN);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -490,9 +482,7 @@ namespace KNmSapcoBD
             try
             {
                 g_data_in = p_data_in;
-                object[] _p_data_in;
-                _p_data_in = (object[])p_data_in;
-                var result = com.ProgramLogin(_p_data_in, out var _p_data_out, out p_txtError);
+                var result = com.ProgramLogin((object[])p_data_in, out var _p_data_out, out p_txtError);
                 p_data_out = _p_data_out;
                 return result;
             }
