@@ -355,16 +355,12 @@ namespace KNmSapcoBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] _pDataIN;
             object[] _pDataOUT;
-            string _pStError;
             int result;
             try
             {
-                _pDataIN = (object[])pDataIN;
-                result = com.EjecutarSQL(_pDataIN, out _pDataOUT, out _pStError);
+                result = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
                 pDataOUT = _pDataOUT;
-                pStError = _pStError;
                 return result;
             }
             catch (FaultException ex)
@@ -374,28 +370,16 @@ namespace KNmSapcoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] _pDataIN_2;
-                object[] _pDataOUT_2;
-                string _pStError_2;
-                int result_2;
-                _pDataIN_2 = (object[])pDataIN;
-                result_2 = com.EjecutarSQL(_pDataIN_2, out _pDataOUT_2, out _pStError_2);
-                pDataOUT = _pDataOUT_2;
-                pStError = _pStError_2;
-                return result_2;
+                result = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
+                pDataOUT = _pDataOUT;
+                return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] _pDataIN_4;
-                object[] _pDataOUT_4;
-                string _pStError_4;
-                int result_4;
-                _pDataIN_4 = (object[])pDataIN;
-                result_4 = com.EjecutarSQL(_pDataIN_4, out _pDataOUT_4, out _pStError_4);
-                pDataOUT = _pDataOUT_4;
-                pStError = _pStError_4;
-                return result_4;
+                result = com.EjecutarSQL((object[])pDataIN, out _pDataOUT, out pStError);
+                pDataOUT = _pDataOUT;
+                return result;
             }
             catch (Exception ex)
             {
