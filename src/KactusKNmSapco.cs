@@ -426,8 +426,8 @@ namespace KNmSapcoBD
 
             try
             {
-                var result = com.Generic(Arr, out var methodResultStOut);
-                pDataOUT = methodResultStOut;
+                var result = com.Generic(Arr, out var _pDataOUT);
+                pDataOUT = _pDataOUT;
                 return result;
             }
             catch (FaultException ex)
