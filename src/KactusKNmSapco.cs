@@ -476,13 +476,13 @@ namespace KNmSapcoBD
             }
             catch (CommunicationException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
             catch (TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
@@ -505,8 +505,7 @@ namespace KNmSapcoBD
             if(com != null)
             {
                 var channel = (IClientChannel)com;
-                var state = channel.State;
-                if (state == CommunicationState.Faulted)
+                if (channel.State == CommunicationState.Faulted)
                 {
                     channel.Abort();
                 }
